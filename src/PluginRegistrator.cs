@@ -1,0 +1,16 @@
+using Oblatix.ManicTime.Shared.Plugins;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Plugins.Socket;
+
+namespace Plugins.Socket
+{
+  [Plugin]
+  public class PluginRegistrator
+  {
+    public PluginRegistrator(IServiceRegistry serviceRegistry)
+    {
+      serviceRegistry.RegisterInstance<IDocumentRetreiver>(new SocketDocumentRetreiver());
+      serviceRegistry.RegisterInstance<IApplicationStatusProvider>(new SocketStatusProvider());
+    }
+  }
+}
