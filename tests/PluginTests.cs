@@ -31,6 +31,7 @@ namespace Plugins.Socket.Tests
       using (var socket = new WebSocket("ws://127.0.0.1:38219/Socket"))
       {
         socket.Connect();
+        socket.Ping();
         foreach (var message in messages)
           socket.Send(message);
         var watch = Stopwatch.StartNew();
