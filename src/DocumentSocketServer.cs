@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Timers;
 using WebSocketSharp;
 using WebSocketSharp.Server;
@@ -36,6 +37,7 @@ namespace Plugins.Socket
       SetAlive();
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private void SetAlive()
     {
       if(WSSv != null)
