@@ -1,6 +1,5 @@
 using Oblatix.ManicTime.Shared.Plugins;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
-using Plugins.Socket;
 
 namespace Plugins.Socket
 {
